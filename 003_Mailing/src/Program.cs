@@ -4,10 +4,10 @@ using System.Linq;
 using System.Net.Mail;
 using System.Collections.Generic;
 using DataClients;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.Rendering;
-using PdfSharp.Drawing;
-using PdfSharp.Fonts;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.Rendering;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Fonts;
 using System.Text.RegularExpressions;
 
 namespace Mailing
@@ -104,7 +104,7 @@ namespace Mailing
     {
         #region подготовка шрифтов
 
-        public class EZFontResolver : PdfSharp.Fonts.IFontResolver
+        public class EZFontResolver : PdfSharpCore.Fonts.IFontResolver
         {
             private static EZFontResolver _singleton;
             readonly Dictionary<string, EZFontInfo> _fonts = new Dictionary<string, EZFontInfo>();
@@ -115,6 +115,8 @@ namespace Mailing
             }
 
             public static EZFontResolver Get => _singleton ?? (_singleton = new EZFontResolver());
+
+            public string DefaultFontName => "TNR";
 
             public void AddFont(string familyName, XFontStyle style, string filename, bool simulateBold = false, bool simulateItalic = false)
             {
@@ -173,6 +175,10 @@ namespace Mailing
                 {
                     return new FontResolverInfo(result.FaceName, result.SimulateBold, result.SimulateItalic);
                 }
+                // A font file may name another family than the one registered: take its style
+                // under the default family.
+                if (!familyName.Equals(DefaultFontName, StringComparison.OrdinalIgnoreCase))
+                    return ResolveTypeface(DefaultFontName, isBold, isItalic);
                 return null;
             }
             public byte[] GetFont(string faceName)
@@ -271,7 +277,7 @@ namespace Mailing
                     table.AddColumn(new Unit(width, UnitType.Centimeter));
                 var row = table.AddRow();
                 row.HeadingFormat = true;
-                row.VerticalAlignment = MigraDoc.DocumentObjectModel.Tables.VerticalAlignment.Center;
+                row.VerticalAlignment = MigraDocCore.DocumentObjectModel.Tables.VerticalAlignment.Center;
                 row.Format.Font.Bold = true;
                 row.Cells[0].AddParagraph("Начало тех. цикла");
                 row.Cells[1].AddParagraph("Название тех. цикла");
@@ -281,7 +287,7 @@ namespace Mailing
                 row.Cells[3].MergeDown = 1;
                 row = table.AddRow();
                 row.HeadingFormat = true;
-                row.VerticalAlignment = MigraDoc.DocumentObjectModel.Tables.VerticalAlignment.Center;
+                row.VerticalAlignment = MigraDocCore.DocumentObjectModel.Tables.VerticalAlignment.Center;
                 row.Format.Font.Bold = true;
                 row.Cells[0].AddParagraph("Конец тех. цикла");
                 row.Cells[2].AddParagraph("Конец работы SZO");
@@ -310,7 +316,7 @@ namespace Mailing
                     {
                         row = table.AddRow();
                         row.HeadingFormat = true;
-                        row.VerticalAlignment = MigraDoc.DocumentObjectModel.Tables.VerticalAlignment.Center;
+                        row.VerticalAlignment = MigraDocCore.DocumentObjectModel.Tables.VerticalAlignment.Center;
                         if (k == 0)
                         {
                             row.Cells[0].AddParagraph(tc.start.ToString("yyyy.MM.dd HH:mm:ss"));
@@ -339,7 +345,7 @@ namespace Mailing
                         }
                         row = table.AddRow();
                         row.HeadingFormat = true;
-                        row.VerticalAlignment = MigraDoc.DocumentObjectModel.Tables.VerticalAlignment.Center;
+                        row.VerticalAlignment = MigraDocCore.DocumentObjectModel.Tables.VerticalAlignment.Center;
                         // With an odd count, row count is the second row of pair count/2. For
                         // example, count 3 gives row 3, merged down through row 5.
                         if (szo.Count / 2 == k && szo.Count % 2 == 1)
