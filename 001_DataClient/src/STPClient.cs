@@ -209,7 +209,7 @@ namespace DataClient
             var jsonConfig = (dynamic)JsonConvert.DeserializeObject(fileConfigData);
             // A missing file, an empty file or a missing "servers" array returns early. In that
             // case the furnace list and the analog settings are never loaded.
-            if (jsonConfig == null || !jsonConfig.HasValues || jsonConfig["servers"] == null || (jsonConfig["servers"].Type != JTokenType.Array))
+            if (jsonConfig == null || !((JToken)jsonConfig).HasValues || jsonConfig["servers"] == null || (jsonConfig["servers"].Type != JTokenType.Array))
             {
                 log.Warn("Doesn't exist \"servers\" object in config file.");
                 return;
