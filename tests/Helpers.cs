@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
@@ -57,8 +59,33 @@ namespace Tests
         /// </summary>
         public static string Built(string folder, string name)
         {
-            string config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Parent.Name;
+            string config = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(System.IO.Path.DirectorySeparatorChar)).Parent.Name;
             return System.IO.Path.Combine(Root, folder, "bin", config, "net10.0", name + ".dll");
+        }
+    }
+
+    /// <summary>
+    /// A built program run as its user runs it, in its own working folder and settings.
+    /// </summary>
+    public static class Run
+    {
+        public static (int code, string output) Program(string exe, IEnumerable<string> args, string workDir, IDictionary<string, string> env, string input = null, int seconds = 120)
+        {
+            var psi = new ProcessStartInfo(exe) { WorkingDirectory = workDir, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
+            foreach (var a in args) psi.ArgumentList.Add(a);
+            foreach (var e in env) psi.Environment[e.Key] = e.Value;
+            using var p = System.Diagnostics.Process.Start(psi);
+            var err = p.StandardError.ReadToEndAsync();
+            var output = p.StandardOutput.ReadToEndAsync();
+            if (input != null) p.StandardInput.Write(input);
+            p.StandardInput.Flush();
+            if (!p.WaitForExit(seconds * 1000))
+            {
+                p.Kill(true);
+                throw new TimeoutException(exe + " did not end: " + output.Result + err.Result);
+            }
+            p.StandardInput.Close();
+            return (p.ExitCode, output.Result + err.Result);
         }
     }
 }

@@ -12,7 +12,7 @@ using NLog.Layouts;
 namespace test3
 {
     /// <summary>
-    /// Console harness for the archive client. Main only handles the mount arguments; Tasks runs
+    /// Console harness for the archive client. Main handles the mount arguments, then Tasks runs
     /// the interactive test sequence, with a key press between steps.
     /// </summary>
     class Program
@@ -25,6 +25,13 @@ namespace test3
         static bool flag_end_task = true;
 
         static Logger log = LogManager.GetCurrentClassLogger();
+
+        /// <summary>
+        /// The STP server of Tests 1-7 (setting STP_SERVER) and the NFS source of the archive
+        /// share (setting ARCHIVE_SHARE).
+        /// </summary>
+        static readonly string stpServer = Environment.GetEnvironmentVariable("STP_SERVER") ?? "10.10.45.152";
+        static readonly string archiveShare = Environment.GetEnvironmentVariable("ARCHIVE_SHARE") ?? "10.10.45.236:/archiv";
 
         static void Main(string[] args)
         {
@@ -95,7 +102,7 @@ namespace test3
                     StartInfo = new ProcessStartInfo()
                     {
                         FileName = "/usr/bin/mount",
-                        Arguments = "-t nfs 10.10.45.236:/archiv /archive_rmt/",
+                        Arguments = "-t nfs " + archiveShare + " /archive_rmt/",
                         UseShellExecute = false,
                         RedirectStandardError = true,
                         RedirectStandardOutput = true,
@@ -122,6 +129,8 @@ namespace test3
                     }
                 }
             }
+
+            Tasks();
         }
         /// <summary>
         /// Fixed order: log setup, then Tests 1–5, each waiting for a key. Tests 6 and 7 then run
@@ -183,7 +192,7 @@ namespace test3
             // Headers and timings use Error and details use Warn, so the two stand apart in color
             // on the console.
             log.Error("TEST1:");
-            NETClient nc = new NETClient("10.10.45.152", 1070);
+            NETClient nc = new NETClient(stpServer, 1070);
             log.Warn("Проверка соединения:");
             long timeworked = Environment.TickCount64;
 
@@ -206,7 +215,7 @@ namespace test3
         static void Test2()
         {
             log.Error("TEST2:");
-            NETClient nc = new NETClient("10.10.45.152", 1070);
+            NETClient nc = new NETClient(stpServer, 1070);
             log.Warn("Проверка отправки и получения кода (время сервера):");
             long timeworked = Environment.TickCount64;
 
@@ -261,7 +270,7 @@ namespace test3
         static void Test3()
         {
             log.Error("TEST3:");
-            NETClient nc = new NETClient("10.10.45.152", 1070);
+            NETClient nc = new NETClient(stpServer, 1070);
             log.Warn("Проверка получения директории 2021");
             long timeworked = Environment.TickCount64;
             // Null means the browse failed. An empty array prints nothing under the result header.
@@ -334,7 +343,7 @@ namespace test3
         static void Test4()
         {
             log.Error("TEST4:");
-            NETClient nc = new NETClient("10.10.45.152", 1070);
+            NETClient nc = new NETClient(stpServer, 1070);
             log.Warn("Проверка получения паспорта:");
             log.Warn("Запрос паспорта 2021/07/07/17:55:10-8-10-11495.gz");
             long timeworked = Environment.TickCount64;
@@ -399,7 +408,7 @@ namespace test3
         static void Test5()
         {
             log.Error("TEST5:");
-            NETClient nc = new NETClient("10.10.45.152", 1070);
+            NETClient nc = new NETClient(stpServer, 1070);
             log.Warn("Проверка получения технологического цикла:");
             log.Warn("Запрос цикла печи 10 за 2021.07.07");
             long timeworked = Environment.TickCount64;
@@ -437,7 +446,7 @@ namespace test3
                     int index = i;
                     tasks.Add(new Task<(int, long)>(()=>
                     {
-                        NETClient nc = new NETClient("10.10.45.152", 1070);
+                        NETClient nc = new NETClient(stpServer, 1070);
                         long timeworked = Environment.TickCount64;
 
                         var code = nc.CreateCode(8, null, null, null);
@@ -548,7 +557,7 @@ namespace test3
                     int index = i;
                     tasks.Add(new Task<(int, long)>(() =>
                     {
-                        NETClient nc = new NETClient("10.10.45.152", 1070);
+                        NETClient nc = new NETClient(stpServer, 1070);
                         long timeworked = Environment.TickCount64;
 
                         var a = nc.Full_Download(new DateTime(2021, 7, 8), 30, 1);
