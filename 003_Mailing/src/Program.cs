@@ -452,7 +452,7 @@ namespace Mailing
     public static class Mailing
     {
         private static readonly MailAddress From = new MailAddress("no-reply@plant.example", "ASCKU_32_ROBOT");
-        private static SmtpClient Smtp = new SmtpClient("mail.plant.example", 25);
+        private static SmtpClient Smtp = new SmtpClient(Environment.GetEnvironmentVariable("SMTP_HOST") ?? "mail.plant.example", 25);
         private static string Subject = "Контроль работы SZO";
         private static string Body = "Ежедневная рассылка контроля работы водокольцевых насосов SZO на ВДП в цехе №32";
 

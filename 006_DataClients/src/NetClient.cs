@@ -11,7 +11,7 @@ namespace DataClients
     public class NetClient
     {
         private IPEndPoint IpPoint;
-        private string ServerStr = "10.10.45.151";
+        private string ServerStr = Environment.GetEnvironmentVariable("STP_SERVER") ?? "10.10.45.151";
         private int PortStr = 1070;
 
         public enum Cmd : uint

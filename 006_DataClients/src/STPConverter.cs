@@ -279,6 +279,7 @@ namespace DataClients
                             break;
                         case 0xFE:
                             stamp += BitConverter.ToInt16(arr, ptr);
+                            ptr += 2;
                             break;
                         case 0xFF:
                             ads.Add(new ByteMatrix() { time = day.AddSeconds(stamp / 2.0), matrix = matrix.ToArray() });
