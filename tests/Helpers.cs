@@ -69,6 +69,32 @@ namespace Tests
     /// </summary>
     public static class Run
     {
+        /// <summary>
+        /// A server program left running until the test disposes it; returns once its port answers.
+        /// </summary>
+        public static System.Diagnostics.Process Server(string dll, IEnumerable<string> args, string workDir, int port)
+        {
+            var psi = new ProcessStartInfo("dotnet") { WorkingDirectory = workDir, RedirectStandardOutput = true, RedirectStandardError = true };
+            psi.ArgumentList.Add(dll);
+            foreach (var a in args) psi.ArgumentList.Add(a);
+            var p = System.Diagnostics.Process.Start(psi);
+            p.OutputDataReceived += (s, e) => { };
+            p.ErrorDataReceived += (s, e) => { };
+            p.BeginOutputReadLine();
+            p.BeginErrorReadLine();
+            for (int i = 0; i < 300; i++)
+            {
+                try
+                {
+                    using var c = new System.Net.Sockets.TcpClient("127.0.0.1", port);
+                    return p;
+                }
+                catch (System.Net.Sockets.SocketException) { System.Threading.Thread.Sleep(100); }
+            }
+            p.Kill(true);
+            throw new TimeoutException(dll + " did not listen on " + port);
+        }
+
         public static (int code, string output) Program(string exe, IEnumerable<string> args, string workDir, IDictionary<string, string> env, string input = null, int seconds = 120)
         {
             var psi = new ProcessStartInfo(exe) { WorkingDirectory = workDir, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
