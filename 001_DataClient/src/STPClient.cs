@@ -272,9 +272,17 @@ namespace DataClient
 
         }
 
+        /// <summary>
+        /// The cycles that start in the span, from the selected server's tech-cycle file of each day.
+        /// </summary>
         public TechCycle[] GetTechCycles(int vdp, DateTime tS, DateTime tE)
         {
             List<TechCycle> ret = new List<TechCycle>();
+            NETClient net = new NETClient(servers[serverDefault].ip, servers[serverDefault].port);
+            for (DateTime day = tS.Date; day <= tE.Date; day = day.AddDays(1))
+                foreach (TechCycle tc in ByteConverter.BytesToTechcycles(net.Full_Download(day, vdp, 3)))
+                    if (tc.start >= tS && tc.start <= tE)
+                        ret.Add(tc);
             return ret.ToArray();
         }
         public Analog[] GetAnalogs(int vdp, DateTime tS, DateTime tE)
