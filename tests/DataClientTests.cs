@@ -46,8 +46,8 @@ namespace Tests
 
     public class ConfigurationTests
     {
-        public static string Analog(int id, string name) =>
-            "{\"id\":" + id + ",\"name\":\"" + name + "\",\"sname\":\"" + name + "\",\"measure\":\"u\",\"mul\":0.1,\"min\":0,\"max\":1000,\"zero\":0,\"logarithm\":false,\"byteId\":[26,27]}";
+        public static string Analog(int id, string name, string byteId = "26,27", string mul = "0.1", string min = "0", string max = "1000") =>
+            "{\"id\":" + id + ",\"name\":\"" + name + "\",\"sname\":\"" + name + "\",\"measure\":\"u\",\"mul\":" + mul + ",\"min\":" + min + ",\"max\":" + max + ",\"zero\":0,\"logarithm\":false,\"byteId\":[" + byteId + "]}";
 
         public static string File(bool deleteAll, string delete, params string[] add) =>
             "{\"deleteAll\":" + (deleteAll ? "true" : "false") + ",\"delete\":[" + delete + "],\"add\":[" + string.Join(",", add) + "]}";

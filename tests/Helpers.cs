@@ -54,6 +54,15 @@ namespace Tests
             return dir.FullName;
         }
 
+        public static int FreePort()
+        {
+            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
         /// <summary>
         /// A program of the solution as its build left it, in the configuration of these tests.
         /// </summary>
