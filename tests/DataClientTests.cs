@@ -126,13 +126,12 @@ namespace Tests
 
     public class STPClientTests
     {
-        public static string Config(string servers)
+        public static TestDir Config(string servers)
         {
             var dir = new TestDir();
-            Directory.CreateDirectory(Path.Combine(dir.Path, "analog"));
             dir.File("analog/default.json", ConfigurationTests.File(false, "", ConfigurationTests.Analog(13, "p")));
             dir.File("config.json", "{\"servers\":[" + servers + "]}");
-            return dir.Path;
+            return dir;
         }
 
         public static string Server(string name, string ip, int port, string dir) =>
@@ -142,9 +141,10 @@ namespace Tests
         public void ServerList()
         {
             string tmp = Path.GetTempPath().TrimEnd('/');
-            var client = new STPClient(Config(string.Join(",",
+            using var conf = Config(string.Join(",",
                 Server("a", "127.0.0.1", 1070, tmp), Server("b", "127.0.0.2", 1071, tmp),
-                Server("a", "127.0.0.3", 1072, tmp), Server("c", "bad", 1070, tmp))));
+                Server("a", "127.0.0.3", 1072, tmp), Server("c", "bad", 1070, tmp)));
+            var client = new STPClient(conf.Path);
 
             Assert.Equal(new[] { "a", "b" }, client.ListServers.Select(s => s.name));
             Assert.Equal("127.0.0.3", client.ListServers[0].ip);

@@ -142,7 +142,8 @@ namespace Tests
             archive.File("data/20210707.103", ShowTrendFixture.Cycles((10, day.AddHours(10)), (12, day.AddHours(12))));
             archive.File("data/20210708.103", ShowTrendFixture.Cycles((15, day.AddHours(25)), (16, day.AddHours(29))));
             using var server = new StpServer.Server(archive.Path, 0);
-            var client = new STPClient(STPClientTests.Config(STPClientTests.Server("stp", "127.0.0.1", server.Port, ".")));
+            using var conf = STPClientTests.Config(STPClientTests.Server("stp", "127.0.0.1", server.Port, "."));
+            var client = new STPClient(conf.Path);
 
             var cycles = client.GetTechCycles(10, day.AddHours(11), day.AddHours(28));
 
