@@ -87,8 +87,6 @@ namespace Tests
             psi.ArgumentList.Add(dll);
             foreach (var a in args) psi.ArgumentList.Add(a);
             var p = System.Diagnostics.Process.Start(psi);
-            p.OutputDataReceived += (s, e) => { };
-            p.ErrorDataReceived += (s, e) => { };
             p.BeginOutputReadLine();
             p.BeginErrorReadLine();
             for (int i = 0; i < 300; i++)
