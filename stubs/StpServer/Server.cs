@@ -43,7 +43,7 @@ namespace StpServer
                 TcpClient client;
                 try { client = await listener.AcceptTcpClientAsync(); }
                 catch { return; }
-                _ = Task.Run(() => Serve(client));
+                new Thread(() => Serve(client)).Start();
             }
         }
 
