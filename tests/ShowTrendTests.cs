@@ -150,4 +150,27 @@ namespace Tests
             Assert.Equal(new[] { (12, day.AddHours(12)), (15, day.AddHours(25)) }, cycles.Select(c => ((int)c.index, c.start)));
         }
     }
+
+    public class TempDirectoryTests
+    {
+        [Fact]
+        public void ReadersCountedAcrossThreads()
+        {
+            string name = "2021.07.07." + Guid.NewGuid().ToString("N");
+            string file = Path.Combine(Directory.GetCurrentDirectory(), "temp", name);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "x");
+
+            var threads = Enumerable.Range(0, 4).Select(_ => new System.Threading.Thread(() => { for (int i = 0; i < 100000; i++) TempDirectory.LockRead(name); })).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
+            for (int i = 1; i < 400000; i++) TempDirectory.EndRead(name);
+            var delete = TempDirectory.Delete(name);
+            Assert.False(delete.Wait(500));
+            Assert.True(File.Exists(file));
+            TempDirectory.EndRead(name);
+            Assert.True(delete.Result);
+            Assert.False(File.Exists(file));
+        }
+    }
 }

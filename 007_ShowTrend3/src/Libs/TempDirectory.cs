@@ -19,6 +19,7 @@ namespace ShowTrend3.Libs
         private static readonly string td = Directory.GetCurrentDirectory() + sl + "temp";
         /// <summary>
         /// Holds a reader count per file name. A key is present only while the count is above zero.
+        /// Both collections are read and changed only under lock (readFiles).
         /// </summary>
         private static Dictionary<string, int> readFiles = new Dictionary<string, int>();
         private static List<string> writeFiles = new List<string>();
@@ -55,12 +56,15 @@ namespace ShowTrend3.Libs
                     // their name and more than 2 minutes ago. Example: a file named for a day and
                     // created 20 hours after that day's midnight is deleted; one created 26 hours
                     // after is kept.
-                    if (readFiles.ContainsKey(fi.Name)
-                        || writeFiles.Contains(fi.Name)
-                        || (fi.CreationTime - saveFile_time).TotalHours > 25
-                        || (DateTime.Now - fi.CreationTime).TotalMinutes <= 2)
-                        continue;
-                    fi.Delete();
+                    lock (readFiles)
+                    {
+                        if (readFiles.ContainsKey(fi.Name)
+                            || writeFiles.Contains(fi.Name)
+                            || (fi.CreationTime - saveFile_time).TotalHours > 25
+                            || (DateTime.Now - fi.CreationTime).TotalMinutes <= 2)
+                            continue;
+                        fi.Delete();
+                    }
                 }
                 // The size counts subdirectories, but only top-level files are ever deleted.
                 if (DirectorySize(tdir) < maxSize)
@@ -70,10 +74,13 @@ namespace ShowTrend3.Libs
                 files = tdir.GetFiles();
                 foreach (FileInfo fi in files)
                 {
-                    if (readFiles.ContainsKey(fi.Name)
-                        || writeFiles.Contains(fi.Name))
-                        continue;
-                    fi.Delete();
+                    lock (readFiles)
+                    {
+                        if (readFiles.ContainsKey(fi.Name)
+                            || writeFiles.Contains(fi.Name))
+                            continue;
+                        fi.Delete();
+                    }
                 }
                 return true;
             }
@@ -89,25 +96,35 @@ namespace ShowTrend3.Libs
             try
             {
                 // Returns true at once when nobody is writing the file and it does not exist.
-                if (!writeFiles.Contains(name) && !File.Exists(td + sl + name))
-                    return true;
-                while (writeFiles.Contains(name))
-                    await Task.Delay(100);
-                // Registering as writer before waiting makes CanRead return false, so no new
-                // reader starts while existing ones finish.
-                writeFiles.Add(name);
-                start = true;
-                while (readFiles.ContainsKey(name))
+                lock (readFiles)
+                    if (!writeFiles.Contains(name) && !File.Exists(td + sl + name))
+                        return true;
+                // Registering as writer (once no other writer holds the name) before waiting makes
+                // CanRead return false, so no new reader starts while existing ones finish.
+                while (!start)
+                {
+                    lock (readFiles)
+                    {
+                        start = !writeFiles.Contains(name);
+                        if (start)
+                            writeFiles.Add(name);
+                    }
+                    if (!start)
+                        await Task.Delay(100);
+                }
+                while (IsReading(name))
                     await Task.Delay(100);
                 File.Delete(td + sl + name);
-                writeFiles.Remove(name);
+                lock (readFiles)
+                    writeFiles.Remove(name);
                 return true;
             } catch (Exception e)
             {
                 Console.WriteLine(CustomConverters.ExceptionToString(e));
                 // Only removes the writer entry this call added, not one owned by another writer.
                 if (start)
-                    writeFiles.Remove(name);
+                    lock (readFiles)
+                        writeFiles.Remove(name);
                 return false;
             }
         }
@@ -116,16 +133,23 @@ namespace ShowTrend3.Libs
         {
             return File.Exists(td + sl + name);
         }
+        private static bool IsReading(string name)
+        {
+            lock (readFiles)
+                return readFiles.ContainsKey(name);
+        }
         public static FileStream StartWrite(string name)
         {
-            writeFiles.Add(name);
+            lock (readFiles)
+                writeFiles.Add(name);
             // CreateNew throws if the file already exists. The caller must call EndWrite after
             // closing the stream.
             return new FileStream(td + sl + name, FileMode.CreateNew);
         }
         public static void EndWrite(string name)
         {
-            writeFiles.Remove(name);
+            lock (readFiles)
+                writeFiles.Remove(name);
         }
 
         /// <summary>
@@ -134,15 +158,19 @@ namespace ShowTrend3.Libs
         /// </summary>
         public static void LockRead(string name)
         {
-            if (!readFiles.ContainsKey(name))
-                readFiles.Add(name, 0);
-            readFiles[name]++;
+            lock (readFiles)
+            {
+                if (!readFiles.ContainsKey(name))
+                    readFiles.Add(name, 0);
+                readFiles[name]++;
+            }
         }
         public static bool CanRead(string name)
         {
             if (!IsFileExist(name))
                 return false;
-            return !writeFiles.Contains(name);
+            lock (readFiles)
+                return !writeFiles.Contains(name);
         }
         public static FileStream StartRead(string name)
         {
@@ -150,13 +178,16 @@ namespace ShowTrend3.Libs
         }
         public static void EndRead(string name)
         {
-            if (!readFiles.ContainsKey(name))
-                return;
-            // The count never goes below zero.
-            if (readFiles[name] > 0)
-                readFiles[name]--;
-            if (readFiles[name] <= 0)
-                readFiles.Remove(name);
+            lock (readFiles)
+            {
+                if (!readFiles.ContainsKey(name))
+                    return;
+                // The count never goes below zero.
+                if (readFiles[name] > 0)
+                    readFiles[name]--;
+                if (readFiles[name] <= 0)
+                    readFiles.Remove(name);
+            }
         }
     }
 }
