@@ -87,11 +87,13 @@ namespace test3
                 }
                 else
                 {
-                    // Messages other than "not mounted" produce no console line.
+                    // Messages other than "not mounted" are printed as they are.
                     if (err.Contains("not mounted"))
                     {
                         Console.WriteLine("Already dosconnect.");
                     }
+                    else
+                        Console.WriteLine(err);
                  }
             }
 
@@ -122,11 +124,13 @@ namespace test3
                 }
                 else
                 {
-                    // Messages other than "busy or already mounted" produce no console line.
+                    // Messages other than "busy or already mounted" are printed as they are.
                     if (err.Contains("busy or already mounted"))
                     {
                         Console.WriteLine("Busy dir or already mounted.");
                     }
+                    else
+                        Console.WriteLine(err);
                 }
             }
 
@@ -420,9 +424,8 @@ namespace test3
             {
                 tmp += " " + c.ToString("X2");
             }
+            log.Warn(tmp);
             log.Warn("Конвертирование кода:");
-            // The raw bytes are converted only after the hex dump is built. That string is never
-            // logged.
             var a = ByteConverter.BytesToTechcycles(code);
             foreach(var c in a)
             {
@@ -497,24 +500,16 @@ namespace test3
                 total_timeworked = Environment.TickCount64 - total_timeworked;
 
                 double mid = 0;
+                int done = 0;
 
                 for (int i = 0; i < tasks.Count; i++)
                 {
                     if (tasks[i].IsCompletedSuccessfully)
                     {
                         (int, long) res = tasks[i].Result;
-                        // Zero means no sample yet. If the first result is 0 ms, the next value is
-                        // taken as is rather than averaged.
-                        if(mid == 0)
-                        {
-                            mid += res.Item2;
-                        }
-                        else
-                        {
-                            // This is a running pairwise average, not an arithmetic mean, so later
-                            // tasks weigh more. For example, 100, 200, 300 gives 150 and then 225.
-                            mid = (mid + res.Item2) / 2;
-                        }
+                        // Summed here and divided by the count of successful tasks below: the mean.
+                        mid += res.Item2;
+                        done++;
                         // One request taking 5000 ms or longer ends the escalation after this
                         // round, marking the concurrency level where the server slows down.
                         flag = flag && (res.Item2 < 5000);
@@ -528,7 +523,7 @@ namespace test3
                     }
                 }
 
-                log.Error("Mid:   " + mid.ToString());
+                log.Error("Mid:   " + (done > 0 ? mid / done : 0).ToString());
                 log.Error("Total: " + total_timeworked.ToString("D4"));
 
                 // Stop either on a slow or failed round or when the user pressed a key in Tasks.
@@ -593,20 +588,15 @@ namespace test3
                 total_timeworked = Environment.TickCount64 - total_timeworked;
 
                 double mid = 0;
+                int done = 0;
 
                 for (int i = 0; i < tasks.Count; i++)
                 {
                     if (tasks[i].IsCompletedSuccessfully)
                     {
                         (int, long) res = tasks[i].Result;
-                        if (mid == 0)
-                        {
-                            mid += res.Item2;
-                        }
-                        else
-                        {
-                            mid = (mid + res.Item2) / 2;
-                        }
+                        mid += res.Item2;
+                        done++;
                         log.Warn(res.Item1.ToString("D3") + " : " + res.Item2.ToString("D4"));
                     }
                     else
@@ -617,7 +607,7 @@ namespace test3
                     }
                 }
 
-                log.Error("Mid:   " + mid.ToString());
+                log.Error("Mid:   " + (done > 0 ? mid / done : 0).ToString());
                 log.Error("Total: " + total_timeworked.ToString("D4"));
 
                 flag = flag && flag_end_task;
