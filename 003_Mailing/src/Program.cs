@@ -315,7 +315,6 @@ namespace Mailing
                     for (int k = 0; k < szo.Count; k++)
                     {
                         row = table.AddRow();
-                        row.HeadingFormat = true;
                         row.VerticalAlignment = MigraDocCore.DocumentObjectModel.Tables.VerticalAlignment.Center;
                         if (k == 0)
                         {
@@ -344,7 +343,6 @@ namespace Mailing
                                 row.Cells[0].MergeDown = szo.Count - 1;
                         }
                         row = table.AddRow();
-                        row.HeadingFormat = true;
                         row.VerticalAlignment = MigraDocCore.DocumentObjectModel.Tables.VerticalAlignment.Center;
                         // With an odd count, row count is the second row of pair count/2. For
                         // example, count 3 gives row 3, merged down through row 5.
@@ -458,14 +456,14 @@ namespace Mailing
 
         public static void SendMail(MailAddress to, string file)
         {
-            var message = new MailMessage(From, to) { Subject = Subject, Body = Body };
+            using var message = new MailMessage(From, to) { Subject = Subject, Body = Body };
             message.Attachments.Add(new Attachment(file));
             Smtp.Send(message);
         }
 
         public static void SendMailNTC1(MailAddress to, string file)
         {
-            var message = new MailMessage(From, to) { Subject = "Список плавок с низской скоростью штока", Body = "Еженедельная рассылка списка плавок с низкой скоростью штока." };
+            using var message = new MailMessage(From, to) { Subject = "Список плавок с низской скоростью штока", Body = "Еженедельная рассылка списка плавок с низкой скоростью штока." };
             // If the file is missing, the Attachment constructor throws. The mail still goes out,
             // with a note that no melts were found.
             try
