@@ -60,6 +60,7 @@ namespace Tests
             dir.File("7.json", File(false, "1", Analog(3, "c"), Analog(2, "b7")));
             dir.File("8.json", File(true, "", Analog(4, "d")));
             dir.File("17.json", File(true, "", Analog(9, "x")));
+            dir.File("9.json", "{\"add\":[{\"id\":5,\"byteId\":[30]}]}");
 
             var list = Configuration.InitAnalogList(dir.Path, new[] { 7, 8, 9, 7 });
 
@@ -69,7 +70,8 @@ namespace Tests
             Assert.Equal(0.1, list[7][1].mul, 6);
             Assert.Equal(new[] { 26, 27 }, list[7][1].byteId);
             Assert.Equal(new[] { 4 }, list[8].Select(x => x.id));
-            Assert.Equal(new[] { 1, 2 }, list[9].Select(x => x.id));
+            Assert.Equal(new[] { 1, 2, 5 }, list[9].Select(x => x.id));
+            Assert.Equal((null, null, 1.0, false), (list[9][2].name, list[9][2].sname, list[9][2].mul, list[9][2].logarithm));
         }
     }
 
@@ -143,7 +145,7 @@ namespace Tests
             string tmp = Path.GetTempPath().TrimEnd('/');
             using var conf = Config(string.Join(",",
                 Server("a", "127.0.0.1", 1070, tmp), Server("b", "127.0.0.2", 1071, tmp),
-                Server("a", "127.0.0.3", 1072, tmp), Server("c", "bad", 1070, tmp)));
+                Server("a", "127.0.0.3", 1072, tmp), Server("c", "bad", 1070, tmp), "{\"name\":\"e\",\"ip\":\"127.0.0.6\"}"));
             var client = new STPClient(conf.Path);
 
             Assert.Equal(new[] { "a", "b" }, client.ListServers.Select(s => s.name));
@@ -167,6 +169,24 @@ namespace Tests
             Assert.True(client.RemoveServerById(0));
             Assert.True(client.RemoveServerById(0));
             Assert.Equal(-1, client.UseServer);
+            Assert.Empty(client.GetTechCycles(10, DateTime.Today, DateTime.Now));
+            Assert.Empty(client.GetAnalogs(10, DateTime.Today, DateTime.Now));
+        }
+
+        [Fact]
+        public void BadConfigAndAnalogsOfASpan()
+        {
+            using var bad = new TestDir();
+            bad.File("analog/default.json", ConfigurationTests.File(false, ""));
+            bad.File("config.json", "{\"servers\":[");
+            Assert.Empty(new STPClient(bad.Path).ListServers);
+
+            using var archive = new TestDir();
+            using var server = new StpServer.Server(archive.Path, 0);
+            using var conf = Config(Server("stp", "127.0.0.1", server.Port, "."));
+            var client = new STPClient(conf.Path);
+            var analogs = System.Threading.Tasks.Task.Run(() => client.GetAnalogs(5, new DateTime(2021, 7, 7), new DateTime(2021, 7, 8)));
+            Assert.True(analogs.Wait(30000));
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Tests
             Assert.Equal(new[] { "2021/07/07/17:55:10-8-10-11495.gz" }, nc.Full_Dir_Browse("2021/07/07"));
             Assert.Null(nc.Full_Dir_Browse("2022/03/12"));
 
-            Assert.Equal(BitConverter.GetBytes(70000), nc.Full_By_Name("data/20210707.101"));
+            Assert.Equal(day, nc.Full_By_Name("data/20210707.101"));
             Assert.Null(nc.Full_By_Name("data/20210707.109"));
 
             var p = nc.Full_Pasp_Download("2021/07/07/17:55:10-8-10-11495.gz");
@@ -46,7 +46,7 @@ namespace Tests
             Assert.True(live.HasData);
             Assert.False(live.hasPasport);
             Assert.False(nc.Full_Pasp_Download("current/VDP.09").HasData);
-            Assert.True(nc.Connected());
+            Assert.False(nc.Connected());
         }
     }
 }

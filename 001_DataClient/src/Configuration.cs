@@ -66,9 +66,9 @@ namespace DataClient
                 JObject json = (JObject)JsonConvert.DeserializeObject(content);
 
                 if (!json.HasValues) continue;
-                if (json["deleteAll"].Type == JTokenType.Boolean && (bool)json["deleteAll"]) analogList.Clear();
+                if (json["deleteAll"]?.Type == JTokenType.Boolean && (bool)json["deleteAll"]) analogList.Clear();
 
-                if (json["delete"].Type == JTokenType.Array)
+                if (json["delete"]?.Type == JTokenType.Array)
                 {
                     foreach (JToken idAnalog in json["delete"])
                     {
@@ -76,25 +76,25 @@ namespace DataClient
                     }
                 }
 
-                if (json["add"].Type == JTokenType.Array)
+                if (json["add"]?.Type == JTokenType.Array)
                 {
                     foreach (JToken addAnalog in json["add"])
                     {
                         Struct.ConfAnalog ca = new();
-                        if (addAnalog["id"].Type != JTokenType.Integer || ((int)addAnalog["id"]) < 0) continue;
+                        if (addAnalog["id"]?.Type != JTokenType.Integer || ((int)addAnalog["id"]) < 0) continue;
                         ca.id = (int)addAnalog["id"];
-                        if (addAnalog["name"].Type == JTokenType.String) ca.name = (string)addAnalog["name"];
-                        if (addAnalog["sname"].Type == JTokenType.String) ca.sname = (string)addAnalog["sname"];
+                        if (addAnalog["name"]?.Type == JTokenType.String) ca.name = (string)addAnalog["name"];
+                        if (addAnalog["sname"]?.Type == JTokenType.String) ca.sname = (string)addAnalog["sname"];
                         else ca.sname = ca.name;
-                        if (addAnalog["measure"].Type == JTokenType.String) ca.measure = (string)addAnalog["measure"];
-                        if (addAnalog["mul"].Type == JTokenType.Integer || addAnalog["mul"].Type == JTokenType.Float) ca.mul = (float)addAnalog["mul"];
-                        if (addAnalog["min"].Type == JTokenType.Integer || addAnalog["min"].Type == JTokenType.Float) ca.min = (float)addAnalog["min"];
-                        if (addAnalog["max"].Type == JTokenType.Integer || addAnalog["max"].Type == JTokenType.Float) ca.max = (float)addAnalog["max"];
-                        if (addAnalog["zero"].Type == JTokenType.Integer || addAnalog["zero"].Type == JTokenType.Float) ca.zero = (float)addAnalog["zero"];
-                        if (addAnalog["logarithm"].Type == JTokenType.Boolean) ca.logarithm = (bool)addAnalog["logarithm"];
+                        if (addAnalog["measure"]?.Type == JTokenType.String) ca.measure = (string)addAnalog["measure"];
+                        if (addAnalog["mul"]?.Type == JTokenType.Integer || addAnalog["mul"]?.Type == JTokenType.Float) ca.mul = (float)addAnalog["mul"];
+                        if (addAnalog["min"]?.Type == JTokenType.Integer || addAnalog["min"]?.Type == JTokenType.Float) ca.min = (float)addAnalog["min"];
+                        if (addAnalog["max"]?.Type == JTokenType.Integer || addAnalog["max"]?.Type == JTokenType.Float) ca.max = (float)addAnalog["max"];
+                        if (addAnalog["zero"]?.Type == JTokenType.Integer || addAnalog["zero"]?.Type == JTokenType.Float) ca.zero = (float)addAnalog["zero"];
+                        if (addAnalog["logarithm"]?.Type == JTokenType.Boolean) ca.logarithm = (bool)addAnalog["logarithm"];
 
                         System.Collections.Generic.List<int> list = new();
-                        if (addAnalog["byteId"].Type == JTokenType.Array)
+                        if (addAnalog["byteId"]?.Type == JTokenType.Array)
                         {
                             foreach (var elem in addAnalog["byteId"])
                                 if (elem.Type == JTokenType.Integer) list.Add((int)elem);

@@ -183,7 +183,11 @@ namespace DataClient
         /// </summary>
         public void Close()
         {
-            if (tcpC != null && !tcpC.Connected) tcpC.Close();
+            if (tcpC != null)
+            {
+                tcpC.Close();
+                tcpC = null;
+            }
         }
 
         /// <summary>
@@ -224,23 +228,23 @@ namespace DataClient
         /// Receives the given count of bytes from server.
         /// </summary>
         /// <param name="size">Count of bytes.</param>
-        /// <returns>Received bytes or null.</returns>
+        /// <returns>Received bytes, or null when not connected.</returns>
         public byte[] ReceiveBytes(uint size)
         {
             if (!Connected()) return null;
 
             try
             {
-                return ReceiveBytesFixSize(tcpC.GetStream(), size);
+                byte[] bytes = ReceiveBytesFixSize(tcpC.GetStream(), size);
+                if (bytes.Length == 0) throw new TimeoutException("Server not answer.");
+                return bytes;
             }
-            catch
-            {
-                return null;
-            }
+            catch { throw; }
         }
 
         /// <summary>
-        /// Starts a task and opens connection if needed.
+        /// Starts a task and opens connection if needed. Throws IOException while another task runs
+        /// (that task's status stays), InvalidOperationException when no connection can be made.
         /// </summary>
         /// <returns>True if connection was opened by this call.</returns>
         private bool My_Connect()
@@ -278,7 +282,7 @@ namespace DataClient
             bool Open = false;
 
             try { Open = My_Connect(); }
-            catch
+            catch (InvalidOperationException)
             {
                 My_Close(Open);
                 throw;
@@ -396,7 +400,7 @@ namespace DataClient
             bool Open = false;
 
             try { Open = My_Connect(); }
-            catch
+            catch (InvalidOperationException)
             {
                 My_Close(Open);
                 throw;
@@ -423,7 +427,7 @@ namespace DataClient
                     case 0:
                         break;
                     case 1:
-                        arr = ReceiveBytes(4);
+                        arr = ReceiveBytes(BitConverter.ToUInt32(ReceiveBytes(4)));
                         break;
                     default:
                         ReceiveBytes();
@@ -453,7 +457,7 @@ namespace DataClient
             bool Open = false;
 
             try { Open = My_Connect(); }
-            catch
+            catch (InvalidOperationException)
             {
                 My_Close(Open);
                 throw;
@@ -527,7 +531,7 @@ namespace DataClient
             bool Open = false;
 
             try { Open = My_Connect(); }
-            catch
+            catch (InvalidOperationException)
             {
                 My_Close(Open);
                 throw;
@@ -576,7 +580,7 @@ namespace DataClient
             bool Open = false;
 
             try { Open = My_Connect(); }
-            catch
+            catch (InvalidOperationException)
             {
                 My_Close(Open);
                 throw;
@@ -618,7 +622,7 @@ namespace DataClient
             bool Open = false;
 
             try { Open = My_Connect(); }
-            catch
+            catch (InvalidOperationException)
             {
                 My_Close(Open);
                 throw;
@@ -649,7 +653,7 @@ namespace DataClient
             bool Open = false;
 
             try { Open = My_Connect(); }
-            catch
+            catch (InvalidOperationException)
             {
                 My_Close(Open);
                 throw;

@@ -206,13 +206,20 @@ namespace DataClient
                 return;
             }
 
-            var jsonConfig = (dynamic)JsonConvert.DeserializeObject(fileConfigData);
-            // A missing file, an empty file or a missing "servers" array returns early. In that
-            // case the furnace list and the analog settings are never loaded.
+            dynamic jsonConfig = null;
+            try
+            {
+                jsonConfig = (dynamic)JsonConvert.DeserializeObject(fileConfigData);
+            }
+            catch (JsonException ex)
+            {
+                log.Warn(ex, "Can't parse config file from " + confDir + ".");
+            }
+            // A missing file returns early. An empty or malformed file or a missing "servers"
+            // array adds no server, and the furnace list and the analog settings still load.
             if (jsonConfig == null || !((JToken)jsonConfig).HasValues || jsonConfig["servers"] == null || (jsonConfig["servers"].Type != JTokenType.Array))
             {
                 log.Warn("Doesn't exist \"servers\" object in config file.");
-                return;
             }
             else
             {
@@ -222,11 +229,11 @@ namespace DataClient
                     cntr++;
                     // Each field that is missing or has the wrong JSON type gets a fallback value.
                     // The fallbacks for ip, port and dir then fail validation, so that entry is
-                    // skipped. A missing key would throw, because Type is read on a null token.
-                    string name = ((one["name"].Type == JTokenType.String) ? (string)one["name"] : "default");
-                    string ip = ((one["ip"].Type == JTokenType.String) ? (string)one["ip"] : "");
-                    int port = ((one["port"].Type == JTokenType.Integer) ? (int)one["port"] : -1);
-                    string dir = ((one["dir"].Type == JTokenType.String) ? (string)one["dir"] : "");
+                    // skipped.
+                    string name = ((one["name"]?.Type == JTokenType.String) ? (string)one["name"] : "default");
+                    string ip = ((one["ip"]?.Type == JTokenType.String) ? (string)one["ip"] : "");
+                    int port = ((one["port"]?.Type == JTokenType.Integer) ? (int)one["port"] : -1);
+                    string dir = ((one["dir"]?.Type == JTokenType.String) ? (string)one["dir"] : "");
                     bool res = false;
                     // A name that appears again in the config updates the earlier entry instead of
                     // being rejected.
@@ -278,6 +285,8 @@ namespace DataClient
         public TechCycle[] GetTechCycles(int vdp, DateTime tS, DateTime tE)
         {
             List<TechCycle> ret = new List<TechCycle>();
+            if (serverDefault == -1)
+                return ret.ToArray();
             NETClient net = new NETClient(servers[serverDefault].ip, servers[serverDefault].port);
             for (DateTime day = tS.Date; day <= tE.Date; day = day.AddDays(1))
                 foreach (TechCycle tc in ByteConverter.BytesToTechcycles(net.Full_Download(day, vdp, 3)))
@@ -288,8 +297,9 @@ namespace DataClient
         public Analog[] GetAnalogs(int vdp, DateTime tS, DateTime tE)
         {
             List<Analog> ret = new List<Analog>();
-            // Reads the selected server without any check, so it throws while UseServer is -1,
-            // that is, when no servers are configured.
+            // No server is selected (UseServer is -1) when none is configured.
+            if (serverDefault == -1)
+                return ret.ToArray();
             NETClient net = new NETClient(servers[serverDefault].ip, servers[serverDefault].port);
             if (!net.Connect())
                 return Array.Empty<Analog>();
@@ -312,6 +322,7 @@ namespace DataClient
                 for (int i = 0; i < tasks.Count; i++)
                     if (tasks[i].IsCompleted)
                     {
+                        tasks.RemoveAt(i--);
                     }
             }
 

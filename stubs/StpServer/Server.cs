@@ -141,7 +141,9 @@ namespace StpServer
                     string path = Path.Combine(root, ReadString(reader));
                     if (!File.Exists(path)) { w.Write((byte)0); break; }
                     w.Write((byte)1);
-                    w.Write((uint)new FileInfo(path).Length);
+                    byte[] content = File.ReadAllBytes(path);
+                    w.Write((uint)content.Length);
+                    w.Write(content);
                     break;
                 default:
                     return null;
