@@ -227,6 +227,56 @@ namespace Tests
                 cycles.Select(c => (c.index, c.start, c.end)));
             var protect = Assert.Single(client.GetProtectData(day, day.AddHours(20), 11));
             Assert.Equal((day.AddHours(9), 72, 1), (protect.time, protect.id, protect.value));
+
+            archive.File("data/20210709.103", DayFiles.Cycles((15, day.AddHours(50))));
+            Assert.All(client.GetTechCycle(day.AddHours(7), day.AddHours(32), 10), c => Assert.True(c.start < day.AddHours(32)));
+        }
+
+        [Fact]
+        public void ProtectedTempFileKept()
+        {
+            string name = Guid.NewGuid().ToString("N");
+            string file = Path.Combine(TempDir.GetTempDirectory(), name);
+            Directory.CreateDirectory(TempDir.GetTempDirectory());
+            File.WriteAllText(file, "x");
+            File.SetCreationTime(file, DateTime.Now.AddMinutes(-10));
+            TempDir.AddProtect(name);
+
+            Assert.False(TempDir.IsExist(name));
+            Assert.True(File.Exists(file));
+            TempDir.RemoveProtect(name);
+            Assert.False(TempDir.IsExist(name));
+            Assert.False(File.Exists(file));
+        }
+
+        /// <summary>
+        /// A server that answers each request with the given bytes and then closes the connection.
+        /// </summary>
+        private static int BrokenServer(params byte[][] answers)
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            Task.Run(() =>
+            {
+                foreach (var answer in answers)
+                    using (var c = l.AcceptTcpClient())
+                    {
+                        c.GetStream().Read(new byte[256]);
+                        c.GetStream().Write(answer);
+                    }
+                l.Stop();
+            });
+            return ((IPEndPoint)l.LocalEndpoint).Port;
+        }
+
+        [Fact]
+        public void BrokenAnswersRaised()
+        {
+            int port = BrokenServer(new byte[] { 2, 10, 0, 0, 0, 1, 10, 0, 0, 0, 1, 2, 3 }, new byte[] { 1, 1, 0, 0, 0, (byte)'a', 0 });
+            var nc = new NetClient("127.0.0.1", port);
+            Assert.ThrowsAny<Exception>(() => nc.SocketWork(NetClient.Cmd.download_nh, "20210707.103"));
+            Assert.ThrowsAny<Exception>(() => nc.SocketWork(NetClient.Cmd.dir_browse, "2021/07/07"));
+            Assert.False(new STPClient(nc, new FileClient()).CheckConnection());
         }
 
         [Fact]
@@ -245,7 +295,7 @@ namespace Tests
             Assert.Equal((8, new DateTime(2021, 7, 7, 17, 55, 10), true, 11495), (p.numVDP, p.time_end, p.have_pasport, p.kod_npl));
             Assert.StartsWith("ВТ3-1\0", p.splav);
             Assert.False(client.GetPasport(list[1].path).have_pasport);
-            Assert.Equal(0, client.GetPasport("2021/07/07/none.gz").numVDP);
+            Assert.ThrowsAny<Exception>(() => client.GetPasport("2021/07/07/none.gz"));
         }
 
         [Fact]

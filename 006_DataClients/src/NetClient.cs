@@ -186,18 +186,20 @@ namespace DataClients
                 Console.WriteLine(ex.Message);
                 Console.WriteLine(ex.StackTrace);
 
-                return bytes.ToArray();
+                throw;
             }
             finally
             {
                 //Disconnect - закрывает соединение, при последующих вызовах получаем сообщение о сбросе подключения удаленным сервером
                 //Shutdown - помечает соединение как закрытое и при последующих вызовах получаем сообщение об отсутствии подключения
-                socket.Disconnect(false);
+                if (socket.Connected)
+                    socket.Disconnect(false);
+                socket.Close();
             }
         }
 
         /// <summary>
-        /// Чтение одного байта информации (или возврат байта 255, при ошибке)
+        /// Чтение одного байта информации (исключение при ошибке)
         /// </summary>
         /// <param name="socket"></param>
         /// <returns></returns>
@@ -219,7 +221,7 @@ namespace DataClients
                 Console.WriteLine(ex.Message);
                 Console.WriteLine(ex.StackTrace);
 
-                return 255;
+                throw;
             }
         }
 
@@ -257,10 +259,6 @@ namespace DataClients
                         {
                             retryCount--;
                             Thread.Sleep(5);
-
-                            recData.AddRange(buffer);
-
-                            return recData.ToArray();
                         }
                     }
                     else
@@ -279,7 +277,7 @@ namespace DataClients
                 Console.WriteLine(ex.Message);
                 Console.WriteLine(ex.StackTrace);
 
-                return new byte[0];
+                throw;
             }
         }
     }

@@ -31,7 +31,15 @@ namespace DataClients
         /// <returns></returns>
         public bool CheckConnection()
         {
-            byte[][] bytes = netClient.SocketWork(NetClient.Cmd.version, "");
+            byte[][] bytes;
+            try
+            {
+                bytes = netClient.SocketWork(NetClient.Cmd.version, "");
+            }
+            catch
+            {
+                return false;
+            }
 
             if (bytes.Length < 1)
                 return false;
@@ -74,6 +82,8 @@ namespace DataClients
                 {
                     retry = true;
                     retries++;
+                    if (retries >= 3)
+                        throw;
                     System.Threading.Thread.Sleep(3000);
                 }
             }
@@ -237,7 +247,7 @@ namespace DataClients
                     }
                 }
             }
-            while (time <= end);
+            while (time <= end && last.start < end);
 
             if (techCycles.Count == 0)
             {

@@ -38,11 +38,12 @@ namespace DataClients
                     // Protection is matched on the bare file name, so names passed to AddProtect
                     // must not include the folder.
                     var name = path.Split(split).Last();
-                    if (!protect.Contains(name))
+                    if (!IsProtect(name))
                     {
                         if(File.GetCreationTime(path) < DateTime.Now.AddMinutes(-5))
                         {
-                            File.Delete(path);
+                            // A file still open elsewhere is left for a later pass.
+                            try { File.Delete(path); } catch (IOException) { }
                         }
                     }
                 }
@@ -61,20 +62,26 @@ namespace DataClients
         public static bool AddProtect(string name)
         {
             StartCkeckDir();
-            if (!protect.Contains(name))
+            lock (protect)
             {
-                protect.Add(name);
-                return true;
+                if (!protect.Contains(name))
+                {
+                    protect.Add(name);
+                    return true;
+                }
             }
             return false;
         }
         public static bool RemoveProtect(string name)
         {
             StartCkeckDir();
-            if (protect.Contains(name))
+            lock (protect)
             {
-                protect.Remove(name);
-                return true;
+                if (protect.Contains(name))
+                {
+                    protect.Remove(name);
+                    return true;
+                }
             }
             return false;
         }
@@ -86,11 +93,12 @@ namespace DataClients
         public static bool IsProtect(string name)
         {
             StartCkeckDir();
-            return protect.Contains(name);
+            lock (protect)
+                return protect.Contains(name);
         }
         /// <summary>
         /// A file counts as present only while it is under five minutes old; an expired unprotected
-        /// file is deleted here at once, without waiting for the sweep.
+        /// file is deleted here at once, without waiting for the sweep, a protected one is kept.
         /// </summary>
         public static bool IsExist(string name)
         {
@@ -101,7 +109,8 @@ namespace DataClients
                 {
                     return true;
                 }
-                File.Delete(dir + split + name);
+                if (!IsProtect(name))
+                    File.Delete(dir + split + name);
             }            
             return false;
         }
