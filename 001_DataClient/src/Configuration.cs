@@ -14,13 +14,12 @@ namespace DataClient
         {
             System.Collections.Generic.Dictionary<int, Struct.ConfAnalog[]> dict = new();
 
-            string content;
-            string logicalPath = Path.Combine(confDir, "default.json");
-            Struct.ConfAnalog[] logical;
+            string defaultPath = Path.Combine(confDir, "default.json");
+            Struct.ConfAnalog[] defaultAnalogs;
 
             try
             {
-                content = File.ReadAllText(logicalPath);
+                File.ReadAllText(defaultPath);
             }
             catch (Exception e)
             {
@@ -28,12 +27,12 @@ namespace DataClient
                 throw;
             }
 
-            logical = InitAnalogVdp(confDir);
+            defaultAnalogs = InitAnalogVdp(confDir);
 
             foreach (var elem in listVdp)
             {
                 if (dict.ContainsKey(elem)) continue;
-                var newAnalog = InitAnalogVdp(confDir, elem, logical);
+                var newAnalog = InitAnalogVdp(confDir, elem, defaultAnalogs);
                 dict.Add(elem, newAnalog);
             }
 
@@ -50,7 +49,7 @@ namespace DataClient
 
             foreach (var item in files)
             {
-                if (vdp != -1 && (!Int32.TryParse(Path.GetFileNameWithoutExtension(item), out int vdp1) || vdp1 != vdp)) continue;
+                if (vdp != -1 && (!Int32.TryParse(Path.GetFileNameWithoutExtension(item), out int fileVdp) || fileVdp != vdp)) continue;
 
                 string content;
                 try

@@ -29,7 +29,7 @@ namespace DataClient
             // Clamps the requested index instead of rejecting it: an empty list gives -1, a
             // negative value gives 0, and a value past the end gives the last index. With 3
             // servers, setting 7 selects 2.
-            set => serverDefault = (servers.Count == 0 ? -1 : (value >= 0 ? (value < servers.Count ? value : serverDefault = (servers.Count - 1)) : 0));
+            set => serverDefault = (servers.Count == 0 ? -1 : (value >= 0 ? (value < servers.Count ? value : servers.Count - 1) : 0));
             get => serverDefault;
         }
         /// <summary>
@@ -57,8 +57,7 @@ namespace DataClient
             // Checks that the ip parses, that the port is in 1..65535 and that the directory
             // exists on this machine. Nothing is normalized, even though the arguments are passed
             // by ref.
-            IPAddress ipA;
-            if (!IPAddress.TryParse(ip, out ipA))
+            if (!IPAddress.TryParse(ip, out _))
             {
                 log.Warn("Ip address incorrect: " + ip + " .");
                 return false;
@@ -130,9 +129,8 @@ namespace DataClient
                 return false;
             }
             
-            server tmpServer = new server(name, ip, port, dir);
             log.Trace("Server id=" + id + " changed: name=" + name + ";ip=" + ip + ";port=" + port + ";dir=" + dir + ";.");
-            servers[id] = tmpServer;
+            servers[id] = new server(name, ip, port, dir);
             return true;
         }
         
@@ -316,7 +314,6 @@ namespace DataClient
                 task.Start();
                 tasks.Add(task);
             }
-            List<Task<Analog[]>> tasks2 = new List<Task<Analog[]>>();
             while (tasks.Count > 0)
             {
                 for (int i = 0; i < tasks.Count; i++)

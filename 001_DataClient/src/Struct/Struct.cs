@@ -38,7 +38,7 @@ namespace DataClient.Struct
         {
             // A null index, or a value not defined in the enum, reads back as errno instead of an
             // undefined enum value.
-            get => (index.HasValue && Enum.IsDefined(typeof(Oper), index.Value)) ? (Oper)(sbyte)index.Value :(Oper)(sbyte)(Oper.errno);
+            get => (index.HasValue && Enum.IsDefined(typeof(Oper), index.Value)) ? (Oper)index.Value : Oper.errno;
             set => index = (sbyte)value;
         }
     }
@@ -74,8 +74,8 @@ namespace DataClient.Struct
         /// The default limits are the full double range, so no bound applies until the config sets
         /// one.
         /// </summary>
-        public double min = -1.7976931348623157E+308;
-        public double max = 1.7976931348623157E+308;
+        public double min = double.MinValue;
+        public double max = double.MaxValue;
         public double zero = 0;
         public double mul = 1;
         public bool logarithm = false;
