@@ -30,7 +30,7 @@ namespace DataClients
 
         private void fileClient(string directory)
         {
-            TempDir.StartCkeckDir();
+            TempDir.StartCheckDir();
 
             Dir = directory;
         }

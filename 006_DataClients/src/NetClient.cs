@@ -12,7 +12,7 @@ namespace DataClients
     {
         private IPEndPoint IpPoint;
         private string ServerStr = Environment.GetEnvironmentVariable("STP_SERVER") ?? "10.10.45.151";
-        private int PortStr = 1070;
+        private int Port = 1070;
 
         public enum Cmd : uint
         {
@@ -30,13 +30,13 @@ namespace DataClients
 
         public NetClient()
         {
-            IpPoint = new IPEndPoint(IPAddress.Parse(ServerStr), PortStr);
+            IpPoint = new IPEndPoint(IPAddress.Parse(ServerStr), Port);
         }
         public NetClient(string ipAddr, int port = 1070)
         {
             ServerStr = ipAddr;
-            PortStr = port;
-            IpPoint = new IPEndPoint(IPAddress.Parse(ServerStr), PortStr);
+            Port = port;
+            IpPoint = new IPEndPoint(IPAddress.Parse(ServerStr), Port);
         }
 
 
@@ -119,7 +119,7 @@ namespace DataClients
                 Thread.Sleep(5);
                 socket.Send(CreateCommand(code, val));
 
-                uint? SummuaryLength = null;
+                uint? SummaryLength = null;
 
                 byte answer = 1;
                 if (IsCommand) answer = SocketReadByte(ref socket);
@@ -142,9 +142,9 @@ namespace DataClients
                             }
                             else
                             {
-                                uint lenght = SizeFile > 0 ? SizeFile : BitConverter.ToUInt32(SocketReadBytes(ref socket, 4), 0);
+                                uint length = SizeFile > 0 ? SizeFile : BitConverter.ToUInt32(SocketReadBytes(ref socket, 4), 0);
 
-                                fileBytes.AddRange(SocketReadBytes(ref socket, lenght));
+                                fileBytes.AddRange(SocketReadBytes(ref socket, length));
 
                                 answer = 255;
 
@@ -152,9 +152,9 @@ namespace DataClients
                             }
                             break;
                         case 2:
-                            uint summuaryLength = BitConverter.ToUInt32(SocketReadBytes(ref socket, 4), 0);
+                            uint summaryLength = BitConverter.ToUInt32(SocketReadBytes(ref socket, 4), 0);
 
-                            SummuaryLength = (SummuaryLength ?? 0) + summuaryLength;
+                            SummaryLength = (SummaryLength ?? 0) + summaryLength;
                             break;
                         case 3:
                             Thread.Sleep(1000);
@@ -169,7 +169,7 @@ namespace DataClients
                             answer = 255;
                             break;
                         case 255:
-                            if (!IsSizeCommand || !SummuaryLength.HasValue || SummuaryLength != bytes.Count) throw new Exception("Can't catch all packeges.");
+                            if (!IsSizeCommand || !SummaryLength.HasValue || SummaryLength != bytes.Count) throw new Exception("Can't catch all packeges.");
 
                             return bytes.ToArray();
                         default: throw new Exception("Can't get mark for download.");

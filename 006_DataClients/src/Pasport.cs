@@ -68,8 +68,8 @@ namespace DataClients
         private DateTime byte_to_date(byte[] a)
         {
             if (a.Length >= 7)
-                return new DateTime((int)BitConverter.ToUInt16(a, 0), (int)(a[2]),
-                                    (int)(a[3]), (int)(a[4]), (int)(a[5]), (int)(a[6]));
+                return new DateTime(BitConverter.ToUInt16(a, 0), a[2],
+                                    a[3], a[4], a[5], a[6]);
             else
                 return DateTime.Now;
         }
@@ -251,7 +251,7 @@ namespace DataClients
                 pril = encoding.GetString(value, index, 3);
                 index += 3;
 
-                // A reserved tail of 1023 bytes; a full record with a passport is 1706 bytes.
+                // A reserved tail of 1023 bytes; a full record with a passport is 1528 bytes.
                 if (value.Length < index + 1023)
                     return;
                 rezerved = encoding.GetString(value, index, 1023);

@@ -50,7 +50,7 @@ namespace DataClients
                 await Task.Delay(5 * 60 * 1000);
             }
         }
-        public static void StartCkeckDir()
+        public static void StartCheckDir()
         {
             // Only the first call starts the task; later calls reuse it.
             if(checkTask == null)
@@ -61,7 +61,7 @@ namespace DataClients
         
         public static bool AddProtect(string name)
         {
-            StartCkeckDir();
+            StartCheckDir();
             lock (protect)
             {
                 if (!protect.Contains(name))
@@ -74,7 +74,7 @@ namespace DataClients
         }
         public static bool RemoveProtect(string name)
         {
-            StartCkeckDir();
+            StartCheckDir();
             lock (protect)
             {
                 if (protect.Contains(name))
@@ -87,12 +87,12 @@ namespace DataClients
         }
         public static string GetTempDirectory()
         {
-            StartCkeckDir();
+            StartCheckDir();
             return dir;
         }
         public static bool IsProtect(string name)
         {
-            StartCkeckDir();
+            StartCheckDir();
             lock (protect)
                 return protect.Contains(name);
         }
@@ -102,7 +102,7 @@ namespace DataClients
         /// </summary>
         public static bool IsExist(string name)
         {
-            StartCkeckDir();
+            StartCheckDir();
             if (File.Exists(dir + split + name))
             {                
                 if (File.GetCreationTime(dir + split + name) > DateTime.Now.AddMinutes(-5))
