@@ -35,8 +35,8 @@ namespace test3
 
         static void Main(string[] args)
         {
-            bool mount_printer = false;
-            bool mount_printr2 = false;
+            bool unmount_share = false;
+            bool mount_share = false;
             // Only integer arguments count: 1 asks for unmount and 2 for mount. Anything else is
             // ignored. When both are given, unmount runs first, so the share is remounted.
             foreach (string s in args)
@@ -46,17 +46,17 @@ namespace test3
                 {
                     if (k == 1)
                     {
-                        mount_printer = true;
+                        unmount_share = true;
                     }
 
                     if (k == 2)
                     {
-                        mount_printr2 = true;
+                        mount_share = true;
                     }
                 }
             }
 
-            if (mount_printer)
+            if (unmount_share)
             {
                 Process p = new Process()
                 {
@@ -97,7 +97,7 @@ namespace test3
                  }
             }
 
-            if (mount_printr2)
+            if (mount_share)
             {
                 Process p = new Process()
                 {
@@ -224,7 +224,7 @@ namespace test3
             long timeworked = Environment.TickCount64;
 
             // The request is built locally and logged as hex before the connection is opened.
-            var code = nc.CreateCode(8, null, null, null);
+            var code = nc.CreateCode((uint)NETClient.Code.server_time, null, null, null);
             string tmp = "";
             foreach (var c in code)
             {
@@ -452,7 +452,7 @@ namespace test3
                         NETClient nc = new NETClient(stpServer, 1070);
                         long timeworked = Environment.TickCount64;
 
-                        var code = nc.CreateCode(8, null, null, null);
+                        var code = nc.CreateCode((uint)NETClient.Code.server_time, null, null, null);
 
                         nc.Connect();
                         if (nc.SendBytes(code))
