@@ -38,7 +38,7 @@ namespace Mailing
             int[] pSzo = new[] { 0, 1, 7, 13 };
 
             var list = client.GetTechCycle(timeStart, timeEnd, vdp);
-            var ANDiscrecte = client.GetAnalogDiscret(timeStart, timeEnd, vdp);
+            var analogDiscret = client.GetAnalogDiscret(timeStart, timeEnd, vdp);
 
             foreach (var cycle in list)
             {
@@ -57,25 +57,25 @@ namespace Mailing
 
                 // Cycles listed in cycles are kept only if analog channel 13 reaches 30 or more at
                 // least once inside the clipped cycle. Cycles listed only in pSzo skip this check.
-                if (cycles.Contains((int)cycle.index) && ANDiscrecte.an[13].Where(l => l.Item1 >= cycle.start && l.Item1 <= cycle.end && l.Item2 >= 30).ToArray().Length == 0)
+                if (cycles.Contains((int)cycle.index) && analogDiscret.an[13].Where(l => l.Item1 >= cycle.start && l.Item1 <= cycle.end && l.Item2 >= 30).ToArray().Length == 0)
                     continue;
 
                 // di[22] is read as a step series: each sample's state holds until the next
                 // sample's time. The last sample holds until timeEnd, or is zero-length if it
                 // comes after timeEnd.
-                for (int i = 0; i < ANDiscrecte.di[22].Length; i++)
+                for (int i = 0; i < analogDiscret.di[22].Length; i++)
                 {
-                    DateTime t1 = ANDiscrecte.di[22][i].Item1;
-                    DateTime t2 = (i == ANDiscrecte.di[22].Length - 1)
-                        ? (ANDiscrecte.di[22][i].Item1 < timeEnd ? timeEnd : ANDiscrecte.di[22][i].Item1)
-                        : ANDiscrecte.di[22][i + 1].Item1;
+                    DateTime t1 = analogDiscret.di[22][i].Item1;
+                    DateTime t2 = (i == analogDiscret.di[22].Length - 1)
+                        ? (analogDiscret.di[22][i].Item1 < timeEnd ? timeEnd : analogDiscret.di[22][i].Item1)
+                        : analogDiscret.di[22][i + 1].Item1;
                     // Clip the step to the requested day so runs that began before midnight count
                     // only from timeStart.
                     if(t2 >= timeStart && t1 <= timeStart)
                         t1 = timeStart;
                     if (t1 <= timeEnd && t2 >= timeEnd)
                         t2 = timeEnd;
-                    bool? szo = ANDiscrecte.di[22][i].Item2;
+                    bool? szo = analogDiscret.di[22][i].Item2;
 
                     // Only steps that overlap the cycle and whose state is true count. A null
                     // state counts the same as false.
@@ -391,14 +391,12 @@ namespace Mailing
 
     public static class GenNTC1
     {
-        public static void GetNTC1(DateTime datestart, DateTime dateend)
+        public static void GetNTC1(DateTime timeStart, DateTime timeEnd)
         {
             STPClient client = new STPClient();
-            DateTime timeStart = datestart;
-            DateTime timeEnd = dateend;
             List<(string brand, string ID)> lst = new List<(string brand, string ID)>();
             List<Pasport> lstPasport = new List<Pasport>();
-            // Days run from datestart inclusive to dateend exclusive, so a 2020.07.07–2020.07.14
+            // Days run from timeStart inclusive to timeEnd exclusive, so a 2020.07.07–2020.07.14
             // range covers seven days.
             for (DateTime dt = timeStart; dt < timeEnd; dt = dt.AddDays(1.0))
             {
@@ -407,7 +405,7 @@ namespace Mailing
                 {
                     Console.WriteLine($"{brand} | {ID}");
                     Pasport pasport = client.GetPasport(ID);
-                    List<IshData> chem = client.GetIshData(pasport.time_start, pasport.time_end, (ushort)pasport.numVDP);
+                    List<IshData> chem = client.GetIshData(pasport.time_start, pasport.time_end, pasport.numVDP);
                     bool chemBool = false;
                     foreach (IshData p in chem)
                         if (p.id == 0)
@@ -428,7 +426,7 @@ namespace Mailing
             Directory.CreateDirectory(Directory.GetCurrentDirectory() + "/NTC1");
             for (int i = 0; i < lst.Count; i++)
             {
-                List<Protect> p = client.GetProtectData(lstPasport[i].time_start, lstPasport[i].time_end, (ushort)lstPasport[i].numVDP);
+                List<Protect> p = client.GetProtectData(lstPasport[i].time_start, lstPasport[i].time_end, lstPasport[i].numVDP);
                 List<Protect> p1 = new List<Protect>();
                 foreach (Protect protect in p)
                     if (protect.id == 72)
