@@ -31,16 +31,16 @@ namespace ApiServer.Controllers
                 }
 
                 string dayDir = Path.Combine(Directory.GetCurrentDirectory(), "data", "data", api.DateAndTime.Year.ToString("D4"), api.DateAndTime.Month.ToString("D2"), api.DateAndTime.Day.ToString("D2"));
-                string userDir = Path.Combine(dayDir, api.Name);
-                if (!IsInsideFolder(dayDir, userDir))
+                string filePath = Path.Combine(dayDir, api.Name);
+                if (!IsInsideFolder(dayDir, filePath))
                 {
                     log.Warn($"Wrong answer.");
                     return new DataCheckClient();
                 }
-                log.Info($"Search data: " + userDir);
-                if (!System.IO.File.Exists(userDir))
+                log.Info($"Search data: " + filePath);
+                if (!System.IO.File.Exists(filePath))
                 {
-                    log.Info($"Data not exist: " + userDir);
+                    log.Info($"Data not exist: " + filePath);
                     return new DataCheckClient()
                     {
                         Status = true,
@@ -48,8 +48,8 @@ namespace ApiServer.Controllers
                         DataSize = 0,
                     };
                 }
-                byte[] data = System.IO.File.ReadAllBytes(userDir);
-                log.Info($"Send data size: " + data.Length.ToString() + " | " + userDir);
+                byte[] data = System.IO.File.ReadAllBytes(filePath);
+                log.Info($"Send data size: " + data.Length.ToString() + " | " + filePath);
                 return new DataCheckClient()
                 {
                     Status = true,
@@ -94,9 +94,8 @@ namespace ApiServer.Controllers
                 {
                     Directory.CreateDirectory(userDir);
                 }
-                userDir = filePath;
-                System.IO.File.WriteAllBytes(userDir, api.Struct);
-                log.Info($"Save data: " + userDir);
+                System.IO.File.WriteAllBytes(filePath, api.Struct);
+                log.Info($"Save data: " + filePath);
 
                 return new DataCreateClient()
                 {

@@ -28,16 +28,16 @@ namespace ApiServer.Controllers
 
                 string pspName = api.DateAndTime.Hour.ToString("D2") + api.DateAndTime.Minute.ToString("D2") + api.DateAndTime.Second.ToString("D2") + "-" + api.Name;
                 string dayDir = Path.Combine(Directory.GetCurrentDirectory(), "data", "pasport", api.DateAndTime.Year.ToString("D4"), api.DateAndTime.Month.ToString("D2"), api.DateAndTime.Day.ToString("D2"));
-                string userDir = Path.Combine(dayDir, pspName);
-                if (!IsInsideFolder(dayDir, userDir))
+                string filePath = Path.Combine(dayDir, pspName);
+                if (!IsInsideFolder(dayDir, filePath))
                 {
                     log.Warn($"Wrong answer.");
                     return new PasportCheckClient();
                 }
-                log.Info($"Search pasport: " + userDir);
-                if (!System.IO.File.Exists(userDir))
+                log.Info($"Search pasport: " + filePath);
+                if (!System.IO.File.Exists(filePath))
                 {
-                    log.Info($"Psport not exist: " + userDir);
+                    log.Info($"Psport not exist: " + filePath);
                     return new PasportCheckClient()
                     {
                         Status = true,
@@ -45,14 +45,14 @@ namespace ApiServer.Controllers
                         PaspSum = 0,
                     };
                 }
-                byte[] data = System.IO.File.ReadAllBytes(userDir);
+                byte[] data = System.IO.File.ReadAllBytes(filePath);
                 ulong sum = 0;
                 foreach (var f in data)
                 {
                     sum += f;
                 }
 
-                log.Info($"Send pasport size: " + sum.ToString() + " | " + userDir);
+                log.Info($"Send pasport size: " + sum.ToString() + " | " + filePath);
                 return new PasportCheckClient()
                 {
                     Status = true,
@@ -86,8 +86,8 @@ namespace ApiServer.Controllers
                     + (string.IsNullOrEmpty(api.Pasp.nplav) ? api.Pasp.numVDP.Value.ToString("D2") : api.Pasp.nplav );
 
                 string userDir = Path.Combine(Directory.GetCurrentDirectory(), "data", "pasport", api.Pasp.dEnd.Value.Year.ToString("D4"), api.Pasp.dEnd.Value.Month.ToString("D2"), api.Pasp.dEnd.Value.Day.ToString("D2"));
-                string userDirName = Path.Combine(userDir, pspName);
-                if (!IsInsideFolder(userDir, userDirName))
+                string filePath = Path.Combine(userDir, pspName);
+                if (!IsInsideFolder(userDir, filePath))
                 {
                     log.Warn($"Wrong answer.");
                     return new PasportCreateClient();
@@ -96,8 +96,8 @@ namespace ApiServer.Controllers
                 {
                     Directory.CreateDirectory(userDir);
                 }
-                System.IO.File.WriteAllBytes(userDirName, api.Pasp.PaspByte);
-                log.Info($"Save pasport: " + userDirName);
+                System.IO.File.WriteAllBytes(filePath, api.Pasp.PaspByte);
+                log.Info($"Save pasport: " + filePath);
 
                 return new PasportCreateClient()
                 {
