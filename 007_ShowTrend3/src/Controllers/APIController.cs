@@ -19,10 +19,10 @@ namespace ShowTrend3.Controllers
             string dt_str = _dt[0] + "/" + _dt[1] + "/" + _dt[2];
             NetClient netClient = new NetClient();
             Queue<string> entry = netClient.DirBrowse(dt_str);
-            Queue<string> entry2 = new Queue<string>();
+            Queue<string> current = new Queue<string>();
             // Only today's date also lists the live "current" entries.
             if (dt.Year == DateTime.Now.Year && dt.Month == DateTime.Now.Month && dt.Day == DateTime.Now.Day)
-                entry2 = netClient.DirBrowse("current");
+                current = netClient.DirBrowse("current");
             JArray fulljson = new JArray();
             while (entry.Count != 0)
             {
@@ -46,9 +46,9 @@ namespace ShowTrend3.Controllers
                 fulljson.Add(tmp_obj);
             }
             List<int> nums = new List<int>();
-            while (entry2.Count != 0)
+            while (current.Count != 0)
             {
-                string name_dir = entry2.Dequeue();
+                string name_dir = current.Dequeue();
                 // Live names need a dot. The number after it is sorted numerically and padded to
                 // two digits: 7 becomes "current/VDP.07".
                 if (!String.IsNullOrEmpty(name_dir.Split('.')[1]))

@@ -34,9 +34,9 @@ namespace ShowTrend3.Libs
                     // Stale means older than two minutes if created today, or created yesterday
                     // while the current hour is 0; otherwise older than one hour. E.g. a file
                     // created at 23:59 is six minutes old at 00:05 and is deleted.
-                    bool b = d.Year == DateTime.Now.Year && d.Month == DateTime.Now.Month && d.Day == DateTime.Now.Day && (DateTime.Now - d).TotalMinutes > 2;
-                    bool b1 = d.Day == DateTime.Now.AddDays(-1).Day && DateTime.Now.Hour == 0 && (DateTime.Now - d).TotalMinutes > 2;
-                    if (b || b1 || (DateTime.Now - d).TotalHours > 1)
+                    bool staleToday = d.Year == DateTime.Now.Year && d.Month == DateTime.Now.Month && d.Day == DateTime.Now.Day && (DateTime.Now - d).TotalMinutes > 2;
+                    bool staleAfterMidnight = d.Day == DateTime.Now.AddDays(-1).Day && DateTime.Now.Hour == 0 && (DateTime.Now - d).TotalMinutes > 2;
+                    if (staleToday || staleAfterMidnight || (DateTime.Now - d).TotalHours > 1)
                         File.Delete(v);
                 }
             }
@@ -68,7 +68,7 @@ namespace ShowTrend3.Libs
             readFile[onlyName]++;
         }
 
-        public static bool CanRead(string onlyName) //可以读
+        public static bool CanRead(string onlyName)
         {
             if (!CheckFileExist(onlyName)) return false;
             return !writeFile.Contains(onlyName);
